@@ -1,0 +1,48 @@
+using EvdaZo.Model;
+using LMWebCreatorKernelRes10;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+namespace EvdaZo.WebService
+{
+    public class CloudElementWebService : WebServicesManager
+    {
+        /// <summary>
+        /// Always returns a list, empty when the service description or response is unavailable.
+        /// JSON errors from DeserializeObject propagate to the caller.
+        /// </summary>
+        public List<CloudElement> GetCloudElementElements()
+        {
+            List<CloudElement> dynamics = new List<CloudElement>();
+
+            // The service description is fetched once and reused on later calls.
+            if (serviceJson == null)
+                serviceJson = GetService(serviceName);
+
+            if (serviceJson != null)
+            {
+                var request_url = WebRequestHelper.GetRequest(InjectPageLanguage(InjectAccessToken(serviceJson.route.list)));
+                if (!string.IsNullOrEmpty(request_url))
+                {
+                    dynamics = JsonConvert.DeserializeObject<List<CloudElement>>(request_url);
+                }
+            }
+
+            return dynamics;
+        }
+
+        public string GetDefaultEditRoute()
+        {
+            // Without a loaded service description this returns an empty string instead of
+            // failing.
+            var route = serviceJson == null ? string.Empty : InjectLocale(InjectAccessToken(serviceJson.route.edit));
+            return route;
+        }
+
+        private void LoadService_DoWork(object s, DoWorkEventArgs e)
+        {
+            serviceJson = GetService(serviceName);
+        }
+    }
+}
