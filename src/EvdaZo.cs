@@ -545,9 +545,9 @@ namespace EvdaZo
             {
                 // Only the id is taken from the bag. If no element is set, the resulting exception
                 // is swallowed and nothing changes.
-                if ((jsonDataContent.Contains("CloudElementId")) && (jsonDataContent["CloudElementId"] != null))
+                if ((jsonDataContent.ContainsKey("CloudElementId")) && (jsonDataContent["CloudElementId"] != null))
                 {
-                    this.CurrentCloudElement.id = Convert.ToInt32(jsonDataContent["CloudElementId"]);
+                    this.CurrentCloudElement.id = Convert.ToInt32(jsonDataContent["CloudElementId"].ToString());
                 }
             }
             catch (Exception)

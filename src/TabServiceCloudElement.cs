@@ -195,6 +195,14 @@ namespace EvdaZo
             Init();
         }
 
+        /// <summary>
+        /// Fills the tab, then lets selection changes act on the object.
+        /// </summary>
+        public void Init()
+        {
+            FillTab();
+            m_blnInitDone = true;
+        }
 
         /// <summary>
         /// Uses the list cached on the page object when present; otherwise fetches it in the

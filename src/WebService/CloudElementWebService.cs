@@ -9,6 +9,17 @@ namespace EvdaZo.WebService
     public class CloudElementWebService : WebServicesManager
     {
         /// <summary>
+        /// Names the service and loads its description in the background.
+        /// </summary>
+        public CloudElementWebService(ref LMHypKernelWrp10.CLMKernel kernel) : base(ref kernel)
+        {
+            serviceName = "cloudelement";
+            BackgroundWorker bgWorkerLoadService = new BackgroundWorker();
+            bgWorkerLoadService.DoWork += LoadService_DoWork;
+            bgWorkerLoadService.RunWorkerAsync();
+        }
+
+        /// <summary>
         /// Always returns a list, empty when the service description or response is unavailable.
         /// JSON errors from DeserializeObject propagate to the caller.
         /// </summary>
