@@ -179,11 +179,11 @@ namespace EvdaZo
                     if ( i < 0){
                         i = 0;
                     }
-                    // Blocks that reach the right edge are cut to stop one pixel short of it. For
-                    // example, with a width of 45, the block at i=40 gets nWidth = 45-40-1 = 4, so
-                    // column 44 keeps its original colour.
+                    // Blocks that reach the right edge are cut at it. For example, with a width
+                    // of 45, the block at i=40 gets nWidth = 45-40 = 5, so it covers columns 40
+                    // to 44.
                     if ( i + nWidth >= originalBitmap.Width){
-                        nWidth = originalBitmap.Width - i - 1;
+                        nWidth = originalBitmap.Width - i;
                     }
                     // A block of zero or negative width is skipped, so the divisions below never
                     // divide by zero.
@@ -194,10 +194,9 @@ namespace EvdaZo
                     if ( j < 0){
                         j = 0;
                     }
-                    // The bottom edge is trimmed the same way, which leaves the last row
-                    // unpixelated.
+                    // The bottom edge is cut the same way, so the last row is pixelated too.
                     if ( j + nHeight >= originalBitmap.Height){
-                        nHeight = originalBitmap.Height - j - 1;
+                        nHeight = originalBitmap.Height - j;
                     }
                     if ( nHeight <= 0){
                         continue;
