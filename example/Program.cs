@@ -134,12 +134,10 @@ namespace ExampleHost
             {
                 return;
             }
-            bool move = false, proportional = false, left = false, top = false, right = false, bottom = false;
-            m_selected.GetAnchorFlags(ref move, ref proportional, ref left, ref top, ref right, ref bottom);
             m_status.Text = m_selected.GetPresetName() + " " + m_selected.ObjectName + ": element " + (m_selected.CurrentCloudElement?.id.ToString() ?? "none")
                 + ", link " + m_selected.WantLink() + ", mouse events " + m_selected.WantDefaultMouseEvents()
                 + ", visual actions " + m_selected.WantDefaultVisualActions() + ", control bar " + m_selected.WantDefaultControlBarActions()
-                + "\r\nresize handles " + (right && bottom ? "on" : "off") + ", undo steps " + m_kernel.UndoSteps;
+                + "\r\nresize handles " + (ResizeHandlesOn() ? "on" : "off") + ", undo steps " + m_kernel.UndoSteps;
         }
 
         /// <summary>Shows the object's tabs, as the editor does when an object is selected.</summary>
@@ -165,11 +163,16 @@ namespace ExampleHost
             SelectObject(copy);
         }
 
-        private void ResizeObject()
+        private bool ResizeHandlesOn()
         {
             bool move = false, proportional = false, left = false, top = false, right = false, bottom = false;
             m_selected.GetAnchorFlags(ref move, ref proportional, ref left, ref top, ref right, ref bottom);
-            if (right && bottom)
+            return right && bottom;
+        }
+
+        private void ResizeObject()
+        {
+            if (ResizeHandlesOn())
             {
                 m_selected.m_objectwrp.w = (int)m_w.Value;
                 m_selected.m_objectwrp.h = (int)m_h.Value;

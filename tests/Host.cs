@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using EvdaZo;
 using LMHypKernelWrp10;
 using Xunit;
 
