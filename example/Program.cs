@@ -57,11 +57,11 @@ namespace ExampleHost
             bar.Controls.Add(m_w);
             bar.Controls.Add(m_h);
             AddButton(bar, "Resize", ResizeObject);
-            AddTab("Element", m_tabElement, null);
-            AddTab("Options", new TabPage("Options"), m_tabOptions);
-            AddTab("Position", new TabPage("Position"), m_tabPosition);
-            AddTab("Actions", new TabPage("Actions"), m_tabActions);
-            AddTab("Properties", new TabPage("Properties"), m_grid);
+            AddTab(m_tabElement, null);
+            AddTab(new TabPage("Options"), m_tabOptions);
+            AddTab(new TabPage("Position"), m_tabPosition);
+            AddTab(new TabPage("Actions"), m_tabActions);
+            AddTab(new TabPage("Properties"), m_grid);
             m_thumbnail.Location = new Point(10, 400);
             m_page.Controls.Add(m_thumbnail);
             m_page.Paint += (s, e) => PaintPage(e.Graphics);
@@ -82,7 +82,7 @@ namespace ExampleHost
             bar.Controls.Add(button);
         }
 
-        private void AddTab(string name, TabPage page, Control content)
+        private void AddTab(TabPage page, Control content)
         {
             if (content != null)
             {

@@ -20,6 +20,16 @@ namespace EvdaZo.Tests
             return bmp;
         }
 
+        private static Bitmap Thumbnail(OBJServiceCloudElement obj, int w, int h)
+        {
+            Bitmap bmp = new Bitmap(w, h);
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                obj.DrawThumbnail(g, w, h);
+            }
+            return bmp;
+        }
+
         [Fact]
         public void PlaceGivesDefaultsFlagsAndResources()
         {
@@ -93,11 +103,7 @@ namespace EvdaZo.Tests
             Bitmap shot = obj.m_snappyShot;
             Assert.Equal(new Size(500, 400), shot.Size);
             Assert.Equal(shot.GetPixel(250, 10).ToArgb(), Drawn(obj, 500, 400).GetPixel(250, 10).ToArgb());
-            Bitmap thumb = new Bitmap(100, 100);
-            using (Graphics g = Graphics.FromImage(thumb))
-            {
-                obj.DrawThumbnail(g, 100, 100);
-            }
+            Bitmap thumb = Thumbnail(obj, 100, 100);
             Assert.Equal(0, thumb.GetPixel(50, 8).A);
             Assert.Equal(255, thumb.GetPixel(50, 12).A);
             Assert.Equal(255, thumb.GetPixel(50, 88).A);
@@ -117,11 +123,7 @@ namespace EvdaZo.Tests
             obj.CurrentCloudElement = null;
             Host.ReGenerate(m_kernel, obj);
             Assert.Null(obj.m_snappyShot);
-            Bitmap thumb = new Bitmap(32, 32);
-            using (Graphics g = Graphics.FromImage(thumb))
-            {
-                obj.DrawThumbnail(g, 32, 32);
-            }
+            Bitmap thumb = Thumbnail(obj, 32, 32);
             Assert.Equal(Color.White.ToArgb(), thumb.GetPixel(16, 16).ToArgb());
             Assert.Equal(0, thumb.GetPixel(2, 2).A);
         }
