@@ -34,6 +34,8 @@ namespace EvdaZo
         public Bitmap m_snappyShot = null;
         private bool m_snappyShotIsReady = false;
         private bool m_isLoadinSnappyShot = false;
+        // Held while the snapshot is drawn on the UI thread and while the worker swaps or releases it.
+        private readonly object m_snappyShotLock = new object();
         private System.ComponentModel.BackgroundWorker bgWorkerGetSnappyShot;
 
         public void InitializeContent()
@@ -81,7 +83,7 @@ namespace EvdaZo
                 m_objectwrp.margin_top = 3;
                 m_objectwrp.margin_bottom = 3;
                 m_objectwrp.margin_left = 0;
-                m_objectwrp.margin_left = 0;
+                m_objectwrp.margin_right = 0;
             }
 
             InitializeContent();
@@ -236,6 +238,7 @@ namespace EvdaZo
                 }
             }
 
+            graph.Dispose();
             return rBitmap;
         }
 
@@ -243,45 +246,55 @@ namespace EvdaZo
         {
             // The downloaded snapshot is shown only when an element is chosen. While it is not yet
             // marked ready, it is drawn pixelated.
-            if (CurrentCloudElement != null && m_snappyShot != null)
+            lock (m_snappyShotLock)
             {
-                if (m_snappyShotIsReady)
+                if (CurrentCloudElement != null && m_snappyShot != null)
                 {
-                    graf.DrawImage(m_snappyShot, xi, yi, wi, hi);
+                    if (m_snappyShotIsReady)
+                    {
+                        graf.DrawImage(m_snappyShot, xi, yi, wi, hi);
+                    }
+                    else
+                    {
+                        // The pixelated copy is rebuilt on every paint.
+                        Bitmap pixelated = PixelateImage(ref m_snappyShot);
+                        graf.DrawImage(pixelated, xi, yi, wi, hi);
+                        pixelated.Dispose();
+                    }
                 }
                 else
                 {
-                    // The pixelated copy is rebuilt on every paint.
-                    graf.DrawImage(PixelateImage(ref m_snappyShot), xi, yi, wi, hi);
+                    int xoffset, yoffset;
+                    SolidBrush aBrush = new SolidBrush(Color.FromArgb(255, 200, 200, 200));
+                    graf.FillRectangle(aBrush, xi, yi, wi, hi);
+                    aBrush.Dispose();
+                    graf.DrawRectangle(Pens.Black, xi, yi, wi - 1, hi - 1);
+                    // The placeholder icon is centred in the object's own size. For example, with
+                    // w=250 and an icon 31 wide: (250-31)/2.0+0.5 = 110.0, giving an offset of 110.
+                    xoffset = Convert.ToInt32((m_objectwrp.w - m_bmpDraw.Width) / 2.0 + 0.5);
+                    yoffset = Convert.ToInt32((m_objectwrp.h - m_bmpDraw.Height) / 2.0 + 0.5);
+                    graf.DrawImage(m_bmpDraw, xi + xoffset, yi + yoffset);
                 }
-            }
-            else
-            {
-                int xoffset, yoffset;
-                graf.FillRectangle(new SolidBrush(Color.FromArgb(255, 200, 200, 200)), xi, yi, wi, hi);
-                graf.DrawRectangle(Pens.Black, xi, yi, wi - 1, hi - 1);
-                // The placeholder icon is centred in the object's own size. For example, with
-                // w=250 and an icon 31 wide: (250-31)/2.0+0.5 = 110.0, giving an offset of 110.
-                xoffset = Convert.ToInt32((m_objectwrp.w - m_bmpDraw.Width) / 2.0 + 0.5);
-                yoffset = Convert.ToInt32((m_objectwrp.h - m_bmpDraw.Height) / 2.0 + 0.5);
-                graf.DrawImage(m_bmpDraw, xi + xoffset, yi + yoffset);
             }
         }
 
         public override void DrawThumbnail(System.Drawing.Graphics graf, int wi, int hi)
         {
-            if (m_snappyShot != null)
+            lock (m_snappyShotLock)
             {
-                int xi, yi, wri, hri;
-                xi = 0; yi = 0; wri = 0; hri = 0;
-                // The snapshot is fitted into the thumbnail area according to the object's
-                // proportions, not the bitmap's.
-                VBHelpers.GetBestFitRect(m_objectwrp.w, m_objectwrp.h, wi, hi, ref xi, ref yi, ref wri, ref hri);
-                graf.DrawImage(m_snappyShot, xi, yi, wri, hri);
-            }
-            else if (m_bmpThumbnail != null)
-            {
-                graf.DrawImage(m_bmpThumbnail, 0, 0, wi, hi);
+                if (m_snappyShot != null)
+                {
+                    int xi, yi, wri, hri;
+                    xi = 0; yi = 0; wri = 0; hri = 0;
+                    // The snapshot is fitted into the thumbnail area according to the object's
+                    // proportions, not the bitmap's.
+                    VBHelpers.GetBestFitRect(m_objectwrp.w, m_objectwrp.h, wi, hi, ref xi, ref yi, ref wri, ref hri);
+                    graf.DrawImage(m_snappyShot, xi, yi, wri, hri);
+                }
+                else if (m_bmpThumbnail != null)
+                {
+                    graf.DrawImage(m_bmpThumbnail, 0, 0, wi, hi);
+                }
             }
         }
 
@@ -467,19 +480,31 @@ namespace EvdaZo
                 string snapshotUrl = this.getInstanceSnappyShotUrl();
                 System.Net.WebClient wc = new System.Net.WebClient();
                 byte[] imageData = wc.DownloadData(snapshotUrl);
-                m_snappyShot = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(new System.IO.MemoryStream(imageData));
-                m_snappyShotIsReady = true;
+                System.Drawing.Bitmap snappyShot = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(new System.IO.MemoryStream(imageData));
+                // The swap waits for a paint in progress, and the previous snapshot is released.
+                lock (m_snappyShotLock)
+                {
+                    if (m_snappyShot != null)
+                    {
+                        m_snappyShot.Dispose();
+                    }
+                    m_snappyShot = snappyShot;
+                    m_snappyShotIsReady = true;
+                }
             }
             catch
             {
                 // On any failure the snapshot is discarded, so Draw falls back to the placeholder.
-                m_isLoadinSnappyShot = false;
-                if (m_snappyShot != null)
+                lock (m_snappyShotLock)
                 {
-                    m_snappyShot.Dispose();
+                    m_isLoadinSnappyShot = false;
+                    if (m_snappyShot != null)
+                    {
+                        m_snappyShot.Dispose();
+                    }
+                    m_snappyShot = null;
+                    m_snappyShotIsReady = false;
                 }
-                m_snappyShot = null;
-                m_snappyShotIsReady = false;
             }
 
             try

@@ -256,8 +256,9 @@ namespace EvdaZo
         {
             m_formWebServicesBrowser = new LMWebCreatorKernelRes10.FormWebServicesBrowser(m_obj.getInstancesEditURL());
             // ShowDialog blocks until the browser closes; the FormClosed handler then reloads the
-            // list to pick up changes made there.
+            // list to pick up changes made there, and the closed form is released.
             m_formWebServicesBrowser.ShowDialog();
+            m_formWebServicesBrowser.Dispose();
         }
 
 

@@ -50,7 +50,7 @@ namespace LMHypKernelWrp10
         public string dllname;
         public int w, h;
         public int floating, IsFullWidth;
-        public int margin_top, margin_bottom, margin_left;
+        public int margin_top, margin_bottom, margin_left, margin_right;
 
         public CLMObject(CLMKernel kernel, string objectname, string dllname)
         {
