@@ -36,13 +36,14 @@ namespace EvdaZo.Tests
             Assert.True(until());
         }
 
-        /// <summary>Starts the snapshot download and waits for the kernel's size-change notice.</summary>
-        public static void ReGenerate(CLMKernel kernel, OBJServiceCloudElement obj)
+        /// <summary>Starts the snapshot download, runs whileLoading, and waits for the kernel's size-change notice.</summary>
+        public static void ReGenerate(CLMKernel kernel, OBJServiceCloudElement obj, Action whileLoading = null)
         {
             bool done = false;
             Action<string> handler = name => done = true;
             kernel.SizeChanged += handler;
             obj.ReGenerate();
+            whileLoading?.Invoke();
             Pump(() => done);
             kernel.SizeChanged -= handler;
         }

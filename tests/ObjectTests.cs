@@ -122,11 +122,7 @@ namespace EvdaZo.Tests
             Assert.Equal(Color.FromArgb(200, 200, 200).ToArgb(), Drawn(obj, 250, 200).GetPixel(5, 5).ToArgb());
             // A failure while the old snapshot is being drawn pixelated waits for the paint.
             obj.m_snappyShot = new Bitmap(1000, 1000);
-            bool failed = false;
-            m_kernel.SizeChanged += name => failed = true;
-            obj.ReGenerate();
-            Drawn(obj, 250, 200);
-            Host.Pump(() => failed);
+            Host.ReGenerate(m_kernel, obj, () => Drawn(obj, 250, 200));
             Assert.Null(obj.m_snappyShot);
             obj.CurrentCloudElement = null;
             Host.ReGenerate(m_kernel, obj);
