@@ -54,10 +54,9 @@ namespace EvdaZo
             m_ResMan = new System.Resources.ResourceManager("EvdaZo.strings", GetType().Assembly);
 
             m_privateobjectwrp = objet;
-            object tempLoopVar_m_kernel = m_kernel;
             // The kernel must be obtained before the web service below is built from it.
-            m_objectwrp.GetKernel(out tempLoopVar_m_kernel);
-            m_kernel = (CLMKernel)tempLoopVar_m_kernel;
+            m_objectwrp.GetKernel(out object kernel);
+            m_kernel = (CLMKernel)kernel;
 
             m_netcomclass = new ServiceCloudElementPropertyClass(m_objectwrp, this);
 
@@ -169,10 +168,9 @@ namespace EvdaZo
         /// Returns a new copy with the image averaged in 20x10 blocks; the original bitmap is not
         /// changed. A caller that drops the result leaves its disposal to the garbage collector.
         /// </summary>
-        private Bitmap PixelateImage(ref Bitmap originalBitmap) {
-            Graphics graph = null;
+        private Bitmap PixelateImage(Bitmap originalBitmap) {
             Bitmap rBitmap = new Bitmap(originalBitmap);
-            graph = Graphics.FromImage(rBitmap);
+            Graphics graph = Graphics.FromImage(rBitmap);
 
             for ( int i = 0; i <= originalBitmap.Width; i += 20) {
                 for ( int j = 0; j <= originalBitmap.Height; j += 10){
@@ -227,7 +225,6 @@ namespace EvdaZo
                     b = b / (nWidth * nHeight);
 
                     if ( alpha > 255) { alpha = 255; }
-                    if ( alpha > 255) { alpha = 255; }
                     if ( r > 255) { r = 255;}
                     if ( g > 255) { g = 255;}
                     if ( b > 255) { b = 255;}
@@ -257,7 +254,7 @@ namespace EvdaZo
                     else
                     {
                         // The pixelated copy is rebuilt on every paint.
-                        Bitmap pixelated = PixelateImage(ref m_snappyShot);
+                        Bitmap pixelated = PixelateImage(m_snappyShot);
                         graf.DrawImage(pixelated, xi, yi, wi, hi);
                         pixelated.Dispose();
                     }
@@ -592,16 +589,11 @@ namespace EvdaZo
         public ServiceCloudElementPropertyClass(LMHypKernelWrp10.CLMObject objet, KernelManageObject.CLMManageObject manobjet)
         {
             m_obj = null;
-            {
-                var withBlock = this;
-                object tempLoopVar_objet = objet;
+            object objectBase = objet;
 
-                // SetObjectBase takes the object by ref, so it goes through an object-typed local
-                // and is cast back afterwards.
-                withBlock.SetObjectBase(ref tempLoopVar_objet);
-                objet = (LMHypKernelWrp10.CLMObject)tempLoopVar_objet;
-                m_obj = (OBJServiceCloudElement)manobjet;
-            }
+            // SetObjectBase takes the object by ref, so it goes through an object-typed local.
+            SetObjectBase(ref objectBase);
+            m_obj = (OBJServiceCloudElement)manobjet;
         }
 
         private OBJServiceCloudElement m_obj;
