@@ -20,7 +20,7 @@ namespace EvdaZo
         internal LMWebCreatorKernelRes10.UCManageNameAndAlt UcManageNameAndAlt1;
         internal System.Windows.Forms.Panel Panel1;
         private System.Resources.ResourceManager ResMan;
-        private LMWebCreatorKernelRes10.FormWebServicesBrowser withEventsField_m_formWebServicesBrowser;
+        private LMWebCreatorKernelRes10.FormWebServicesBrowser m_formWebServicesBrowserField;
         private System.Windows.Forms.Button btnLoadInstances;
         private System.Windows.Forms.Button btnManage;
         private System.Windows.Forms.ComboBox cbxInstances;
@@ -36,18 +36,18 @@ namespace EvdaZo
         /// </summary>
         private LMWebCreatorKernelRes10.FormWebServicesBrowser m_formWebServicesBrowser
         {
-            get { return withEventsField_m_formWebServicesBrowser; }
+            get { return m_formWebServicesBrowserField; }
             set
             {
-                if (withEventsField_m_formWebServicesBrowser != null)
+                if (m_formWebServicesBrowserField != null)
                 {
-                    withEventsField_m_formWebServicesBrowser.FormClosed -= FormWebServicesBrowser_FormClosed;
+                    m_formWebServicesBrowserField.FormClosed -= FormWebServicesBrowser_FormClosed;
                 }
 
-                withEventsField_m_formWebServicesBrowser = value;
-                if (withEventsField_m_formWebServicesBrowser != null)
+                m_formWebServicesBrowserField = value;
+                if (m_formWebServicesBrowserField != null)
                 {
-                    withEventsField_m_formWebServicesBrowser.FormClosed += FormWebServicesBrowser_FormClosed;
+                    m_formWebServicesBrowserField.FormClosed += FormWebServicesBrowser_FormClosed;
                 }
             }
         }
@@ -58,14 +58,15 @@ namespace EvdaZo
             m_objwrp = obj;
             // The kernel is reached through the wrapped object, so the wrapper must be set before
             // this call.
-            m_objwrp.GetKernel(out object tmp_object);
-            m_kernel = (LMHypKernelWrp10.CLMKernel)tmp_object;
-            m_kernel.GetAppliactionLanguage(out string tmp_str);
+            m_objwrp.GetKernel(out object kernel);
+            m_kernel = (LMHypKernelWrp10.CLMKernel)kernel;
+            m_kernel.GetAppliactionLanguage(out string applicationLanguage);
             // The application language is expected as "xx-yy"; a value without a hyphen leaves
-            // spliter with one element and the next-but-one line throws IndexOutOfRangeException.
-            string[] spliter = tmp_str.Split('-');
-            lang = spliter[0];
-            slang = spliter[1];
+            // languageParts with one element and the next-but-one line throws
+            // IndexOutOfRangeException.
+            string[] languageParts = applicationLanguage.Split('-');
+            lang = languageParts[0];
+            slang = languageParts[1];
 
             ResMan = new System.Resources.ResourceManager("EvdaZo.strings", this.GetType().Assembly);
             // The worker is created and wired before InitializeComponent, so the button handlers
@@ -224,19 +225,19 @@ namespace EvdaZo
         /// Builds the combo list with a placeholder entry at index 0 (id -1) meaning no element,
         /// then selects the current element or the placeholder.
         /// </summary>
-        private void fillCbxInstances(List<CloudElement> dynamics)
+        private void fillCbxInstances(List<CloudElement> elements)
         {
             List<CloudElementViewModel> instances = new List<CloudElementViewModel>();
             int index = 0;
 
             instances.Add(new CloudElementViewModel(new EvdaZo.Model.CloudElement { id = -1 }));
 
-            for (int i = 0; i <= dynamics.Count - 1; i++)
+            for (int i = 0; i <= elements.Count - 1; i++)
             {
-                instances.Add(new CloudElementViewModel(dynamics[i]));
+                instances.Add(new CloudElementViewModel(elements[i]));
                 // Index is i+1 because the placeholder occupies slot 0; if no id matches, the
                 // placeholder stays selected.
-                if(m_obj.CurrentCloudElement != null ? m_obj.CurrentCloudElement.id == dynamics[i].id : false)
+                if(m_obj.CurrentCloudElement != null ? m_obj.CurrentCloudElement.id == elements[i].id : false)
                 { 
                     index = i+1;
                 }
@@ -293,10 +294,10 @@ namespace EvdaZo
             {
                 object tmp_obj = m_objwrp;
                     m_kernel.PushUndoModifyObject(ref tmp_obj, false);
-                    CloudElementViewModel sl = cbxInstances.SelectedItem as CloudElementViewModel;
+                    CloudElementViewModel selected = cbxInstances.SelectedItem as CloudElementViewModel;
                     // Ids of zero or below, including the placeholder -1, clear the stored
                     // element.
-                    m_obj.CurrentCloudElement = sl.ID > 0 ? sl.GetModel() : null;
+                    m_obj.CurrentCloudElement = selected.ID > 0 ? selected.GetModel() : null;
                     m_obj.ReGenerate();
             }        
             

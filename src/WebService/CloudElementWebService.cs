@@ -25,7 +25,7 @@ namespace EvdaZo.WebService
         /// </summary>
         public List<CloudElement> GetCloudElementElements()
         {
-            List<CloudElement> dynamics = new List<CloudElement>();
+            List<CloudElement> elements = new List<CloudElement>();
 
             // The service description is fetched once and reused on later calls.
             if (serviceJson == null)
@@ -33,14 +33,14 @@ namespace EvdaZo.WebService
 
             if (serviceJson != null)
             {
-                var request_url = WebRequestHelper.GetRequest(InjectPageLanguage(InjectAccessToken(serviceJson.route.list)));
-                if (!string.IsNullOrEmpty(request_url))
+                var response = WebRequestHelper.GetRequest(InjectPageLanguage(InjectAccessToken(serviceJson.route.list)));
+                if (!string.IsNullOrEmpty(response))
                 {
-                    dynamics = JsonConvert.DeserializeObject<List<CloudElement>>(request_url);
+                    elements = JsonConvert.DeserializeObject<List<CloudElement>>(response);
                 }
             }
 
-            return dynamics;
+            return elements;
         }
 
         public string GetDefaultEditRoute()
