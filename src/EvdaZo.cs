@@ -30,10 +30,10 @@ namespace EvdaZo
             get; 
             private set; 
         }
-        public List<CloudElement> m_instancesItemsFromRespone;
+        public List<CloudElement> m_instancesItemsFromResponse;
         public Bitmap m_snappyShot = null;
         private bool m_snappyShotIsReady = false;
-        private bool m_isLoadinSnappyShot = false;
+        private bool m_isLoadingSnappyShot = false;
         // Held while the snapshot is drawn on the UI thread and while the worker swaps or releases it.
         private readonly object m_snappyShotLock = new object();
         private System.ComponentModel.BackgroundWorker bgWorkerGetSnappyShot;
@@ -459,10 +459,10 @@ namespace EvdaZo
             bForceProportional = false;
             // Resize handles are disabled while the snapshot loads, because the download URL was
             // built from the size at that moment.
-            bLeft = !m_isLoadinSnappyShot;
-            bTop = !m_isLoadinSnappyShot;
-            bRight = !m_isLoadinSnappyShot;
-            bBottom = !m_isLoadinSnappyShot;
+            bLeft = !m_isLoadingSnappyShot;
+            bTop = !m_isLoadingSnappyShot;
+            bRight = !m_isLoadingSnappyShot;
+            bBottom = !m_isLoadingSnappyShot;
         }
         /// <summary>
         /// Runs on a worker thread and writes the fields that Draw reads on the UI thread.
@@ -471,7 +471,7 @@ namespace EvdaZo
         {
             try
             {
-                m_isLoadinSnappyShot = true;
+                m_isLoadingSnappyShot = true;
                 m_snappyShotIsReady = false;
 
                 string snapshotUrl = this.getInstanceSnappyShotUrl();
@@ -494,7 +494,7 @@ namespace EvdaZo
                 // On any failure the snapshot is discarded, so Draw falls back to the placeholder.
                 lock (m_snappyShotLock)
                 {
-                    m_isLoadinSnappyShot = false;
+                    m_isLoadingSnappyShot = false;
                     if (m_snappyShot != null)
                     {
                         m_snappyShot.Dispose();
@@ -523,7 +523,7 @@ namespace EvdaZo
         {
             try
             {
-                m_isLoadinSnappyShot = false;
+                m_isLoadingSnappyShot = false;
                 m_kernel.ReflectSizeChange(m_objectwrp.objectname);
             }
             catch

@@ -211,9 +211,9 @@ namespace EvdaZo
         /// </summary>
         private void FillTab()
         {
-            if (m_obj.m_instancesItemsFromRespone != null)
+            if (m_obj.m_instancesItemsFromResponse != null)
             {
-                fillCbxInstances(m_obj.m_instancesItemsFromRespone);
+                fillCbxInstances(m_obj.m_instancesItemsFromResponse);
             }
             else if (!bgWorkerGetInstances.IsBusy)
             {
@@ -329,8 +329,8 @@ namespace EvdaZo
                 {
                     // Caches the list on the page object so later FillTab calls skip the network
                     // fetch.
-                    m_obj.m_instancesItemsFromRespone = e.Result as List<CloudElement>;
-                    fillCbxInstances(m_obj.m_instancesItemsFromRespone);
+                    m_obj.m_instancesItemsFromResponse = e.Result as List<CloudElement>;
+                    fillCbxInstances(m_obj.m_instancesItemsFromResponse);
                     // Set only after the combo is filled, so selection events during filling are
                     // ignored.
                     m_instancesListIsReady = true;

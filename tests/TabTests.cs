@@ -22,7 +22,7 @@ namespace EvdaZo.Tests
             form.Show();
             obj.ShowTabElement(m_page);
             ComboBox combo = (ComboBox)m_page.Controls.Find("cbxInstances", true)[0];
-            Host.Pump(() => obj.m_instancesItemsFromRespone != null && combo.Items.Count == 3);
+            Host.Pump(() => obj.m_instancesItemsFromResponse != null && combo.Items.Count == 3);
             return combo;
         }
 
@@ -48,9 +48,9 @@ namespace EvdaZo.Tests
             combo.SelectedIndex = 0;
             Assert.Null(obj.CurrentCloudElement);
             Assert.Equal(2, m_kernel.UndoSteps);
-            var listed = obj.m_instancesItemsFromRespone;
+            var listed = obj.m_instancesItemsFromResponse;
             ButtonOf("btnLoadInstances").PerformClick();
-            Host.Pump(() => obj.m_instancesItemsFromRespone != listed);
+            Host.Pump(() => obj.m_instancesItemsFromResponse != listed);
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace EvdaZo.Tests
             OBJServiceCloudElement obj = Host.Place(m_kernel, "J6.dll");
             obj.CurrentCloudElement = obj.WebService.GetCloudElementElements()[0];
             ShowElementTab(obj);
-            var listed = obj.m_instancesItemsFromRespone;
+            var listed = obj.m_instancesItemsFromResponse;
             string shown = null;
             Timer timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
@@ -99,7 +99,7 @@ namespace EvdaZo.Tests
             timer.Start();
             ButtonOf("btnManage").PerformClick();
             Assert.Equal("http://127.0.0.1:8765/edit.html?token=local-token&locale=en-us#1", shown);
-            Host.Pump(() => obj.m_instancesItemsFromRespone != listed);
+            Host.Pump(() => obj.m_instancesItemsFromResponse != listed);
         }
 
         [Fact]
