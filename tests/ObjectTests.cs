@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EvdaZo.Tests
 {
-    /// <summary>J1 to J4: placing the object, drawing it, its thumbnail and its snapshot.</summary>
+    /// <summary>Placing the object, drawing it, its thumbnail and its snapshot.</summary>
     public class ObjectTests
     {
         private readonly CLMKernel m_kernel = new CLMKernel();

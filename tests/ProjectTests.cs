@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EvdaZo.Tests
 {
-    /// <summary>J7 to J12: saving, opening, exporting, duplicating and the object's properties.</summary>
+    /// <summary>Saving, opening, exporting, duplicating and the object's properties.</summary>
     public class ProjectTests
     {
         private readonly CLMKernel m_kernel = new CLMKernel();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace EvdaZo.Tests
 {
-    /// <summary>J5, J6 and J13: the tabs that the host shows for the object.</summary>
+    /// <summary>The tabs that the host shows for the object.</summary>
     public class TabTests
     {
         private readonly CLMKernel m_kernel = new CLMKernel();
@@ -34,7 +34,7 @@ namespace EvdaZo.Tests
         [Fact]
         public void ElementTabListsElementsAndPickingOneSetsIt()
         {
-            OBJServiceCloudElement obj = Host.Place(m_kernel, "J5.dll");
+            OBJServiceCloudElement obj = Host.Place(m_kernel, "Pick.dll");
             ComboBox combo = ShowElementTab(obj);
             Assert.Equal("Contact form", combo.GetItemText(combo.Items[1]));
             Assert.Equal(0, combo.SelectedIndex);
@@ -56,10 +56,10 @@ namespace EvdaZo.Tests
         [Fact]
         public void TabIsCachedAndResetForTheNextObjectWithItsElement()
         {
-            OBJServiceCloudElement first = Host.Place(m_kernel, "J5reset.dll");
+            OBJServiceCloudElement first = Host.Place(m_kernel, "Reset.dll");
             ShowElementTab(first);
             Control tab = m_page.Controls[0];
-            OBJServiceCloudElement second = Host.Place(m_kernel, "J5reset.dll", "CloudElement2");
+            OBJServiceCloudElement second = Host.Place(m_kernel, "Reset.dll", "CloudElement2");
             second.CurrentCloudElement = second.WebService.GetCloudElementElements()[1];
             m_page.Controls.Clear();
             ComboBox combo = ShowElementTab(second);
@@ -73,14 +73,14 @@ namespace EvdaZo.Tests
         public void JQueryMobileVersionShowsTheNamePanel()
         {
             m_kernel.JQueryMobile = true;
-            ShowElementTab(Host.Place(m_kernel, "J5jqm.dll"));
+            ShowElementTab(Host.Place(m_kernel, "JqueryMobile.dll"));
             Assert.True(m_page.Controls.Find("PanelName", true)[0].Visible);
         }
 
         [Fact]
         public void ManageOpensTheEditAddressAndReloadsTheListWhenClosed()
         {
-            OBJServiceCloudElement obj = Host.Place(m_kernel, "J6.dll");
+            OBJServiceCloudElement obj = Host.Place(m_kernel, "Manage.dll");
             obj.CurrentCloudElement = obj.WebService.GetCloudElementElements()[0];
             ShowElementTab(obj);
             var listed = obj.m_instancesItemsFromResponse;
