@@ -492,9 +492,9 @@ namespace EvdaZo
             catch
             {
                 // On any failure the snapshot is discarded, so Draw falls back to the placeholder.
+                m_isLoadingSnappyShot = false;
                 lock (m_snappyShotLock)
                 {
-                    m_isLoadingSnappyShot = false;
                     if (m_snappyShot != null)
                     {
                         m_snappyShot.Dispose();
